@@ -1,0 +1,36 @@
+using UnityEngine;
+
+/// <summary>
+/// JsonUtility cannot read a top-level array, so arrays are wrapped as {"Items": [...]}.
+/// </summary>
+public static class JsonHelper
+{
+    public static T[] FromJson<T>(string json)
+    {
+        // The JSON must have an "Items" key, otherwise the array is null.
+        Wrapper<T> wrapper = JsonUtility.FromJson<Wrapper<T>>(json);
+        return wrapper.Items;
+    }
+
+    public static string ToJson<T>(T[] array)
+    {
+        Wrapper<T> wrapper = new Wrapper<T>();
+        wrapper.Items = array;
+        return JsonUtility.ToJson(wrapper);
+    }
+
+    public static string ToJson<T>(T[] array, bool prettyPrint)
+    {
+        Wrapper<T> wrapper = new Wrapper<T>
+        {
+            Items = array
+        };
+        return JsonUtility.ToJson(wrapper, prettyPrint);
+    }
+
+    [System.Serializable]
+    private class Wrapper<T>
+    {
+        public T[] Items;
+    }
+}
