@@ -12,10 +12,13 @@ public class Connection : MonoBehaviour
 
     public MainGameHandler gameHandler;
 
+    // The server's address, set on the object in the scene.
+    public string serverUrl = "ws://203.0.113.10:3773";
+
     // Start is called before the first frame update
     async void Start()
     {
-        websocket = new WebSocket("ws://203.0.113.10:3773");
+        websocket = new WebSocket(serverUrl);
 
         websocket.OnOpen += () =>
         {

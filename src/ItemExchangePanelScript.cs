@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 /// <summary>
@@ -198,7 +199,7 @@ public class ItemExchangePanelScript : MonoBehaviour
        button.transform.Find("Text").GetComponentInChildren<Text>().text = "BACK TO MENU";
        button.GetComponent<Button>().onClick.AddListener(() =>
         {
-            print("TODO: Return back to menu functionality");
+            SceneManager.LoadScene(0);
         });
     }
 

@@ -112,6 +112,7 @@ public class MainGameHandler : MonoBehaviour, IClientInterface
         // An empty name is ignored and the state stays WaitForLogin.
         if (PlayerNameInputField.text != "") {
             playerName = PlayerNameInputField.text;
+            SelectedCharacterIndex = characterSelection.GetComponent<CharacterSelectionScript>().currentCharacter;
 
             gameState = GameState.Lobby;
             characterSelection.SetActive(false);

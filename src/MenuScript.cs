@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using TMPro;
 
 /// <summary>
-/// Holds menu references only; its methods do nothing yet.
+/// Main menu; FIND LOBBY logs in as START does.
 /// </summary>
 public class MenuScript : MonoBehaviour
 {
@@ -24,5 +24,6 @@ public class MenuScript : MonoBehaviour
 
     public void JoinOnlineLobby()
     {
+        GameObject.Find("MainGameHandler").GetComponent<MainGameHandler>().Login();
     }
 }
