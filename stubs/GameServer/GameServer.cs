@@ -23,6 +23,7 @@ public class GameServer
         public string name;
         public Board board;
         public int seat;
+        public Task sent = Task.CompletedTask;
     }
 
     class Board
@@ -164,8 +165,12 @@ public class GameServer
         }
     }
 
+    /// <summary>
+    /// Queues the message behind those sent before to that player, so no thread waits for it.
+    /// </summary>
     static void Send(Player player, string message) =>
-        player.socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(message)), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+        player.sent = player.sent.ContinueWith(_ => player.socket.SendAsync(
+            new ArraySegment<byte>(Encoding.UTF8.GetBytes(message)), WebSocketMessageType.Text, true, CancellationToken.None)).Unwrap();
 
     /// <summary>
     /// Team scores on every board with players; the puck (id 4) goes back to the centre.
