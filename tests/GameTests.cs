@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Net;
@@ -18,6 +19,7 @@ public class GameTests : IDisposable
 {
     readonly GameServer server;
     readonly string url;
+    readonly List<ClientWebSocket> players = new List<ClientWebSocket>();
 
     public GameTests()
     {
@@ -60,11 +62,12 @@ public class GameTests : IDisposable
     }
 
     /// <summary>
-    /// Another player's socket: sends each message and returns the answer to it.
+    /// Another player's socket, kept open: sends each message and returns the answer to it.
     /// </summary>
     string[] Player(params string[] messages) => Task.Run(async () =>
     {
         var socket = new ClientWebSocket();
+        players.Add(socket);
         await socket.ConnectAsync(new Uri(url), default);
         var answers = new string[messages.Length];
         var buffer = new byte[4096];
