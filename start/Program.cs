@@ -67,7 +67,10 @@ public static class Program
                 {
                     Console.WriteLine("No button " + rest);
                 }
-                button?.onClick.Invoke();
+                else
+                {
+                    button.onClick.Invoke();
+                }
                 break;
             case "key":
                 Input.Press(Enum.Parse<KeyCode>(rest));

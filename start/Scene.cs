@@ -52,8 +52,12 @@ public static class Scene
         selection.selectedCharacterFrame = AddImage("SelectedCharacterFrame", parent, "selected frame").gameObject;
         selection.characterNameImageFrames = Sprites("name of character", 8);
         selection.characterNameImage = AddImage("CharacterNameImage", parent, null).gameObject;
-        selection.buttons = Enumerable.Range(1, 7).Select(i => AddButton("Character" + i, parent, null).gameObject).ToList();
-        selection.buttons.ForEach(b => b.transform.position = new Vector3(selection.buttons.IndexOf(b) * 100, -300, 0));
+        selection.buttons = new List<GameObject>();
+        for (int i = 1; i <= 7; i++)
+        {
+            selection.buttons.Add(AddButton("Character" + i, parent, null).gameObject);
+            selection.buttons[i - 1].transform.position = new Vector3((i - 1) * 100, -300, 0);
+        }
         selection.characterFluff = Enumerable.Range(0, 8).Select(i => "Fluff text of character " + i).ToList();
         selection.characterFluffText = Make("CharacterFluffText", parent);
         selection.characterFluffText.AddComponent<Text>();
