@@ -19,6 +19,10 @@ public static class Program
     {
         string url = args.Length > 0 ? args[0] : "ws://127.0.0.1:3773";
         Engine.LoadScene(() => Scene.Build(url));
+        // Two frames first: the handler's Start makes the character selection, which starts the
+        // frame after, so both are ready for the first command.
+        Frame();
+        Frame();
         var lines = new BlockingCollection<string>();
         new Thread(() =>
         {
