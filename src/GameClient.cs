@@ -112,9 +112,9 @@ public class GameClient : MonoBehaviour, IClientInterface
             gameHandler.GameOver(false, newScore.team0Score, newScore.team1Score);
         }
 
-        // Messages that are not moves give id 0 by default and can move instrument 0.
+        // Only moves place an instrument; other messages would parse as id 0 at x and y 0.
         GameInstrument newMove = JsonUtility.FromJson<GameInstrument>(message);
-        if (newMove == null || newMove.id < 0 || newMove.id >= instruments.Length || instruments[newMove.id] == null) {
+        if (newMove == null || newMove.type != "move" || newMove.id < 0 || newMove.id >= instruments.Length || instruments[newMove.id] == null) {
             return;
         }
         // Inverse of the mapping in HandleMouseInput, e.g. x 0.5 gives world x 5 - 3.048.

@@ -80,9 +80,10 @@ public class ItemExchangePanelScript : MonoBehaviour
         int remoteCharacterNumber = UnityEngine.Random.Range(1, 8);
         int meCharacterNumber = gameHandler.SelectedCharacterIndex;
 
-        // Both characters share these lists, so stolen items change characterItemsList too.
+        // The local character shares its list, so stolen items change characterItemsList too; the
+        // opponent gets a copy, as it can be the same character.
         localCharacter.GetComponent<CharacterScript>().Initialize(meCharacterNumber, characterItemsList[meCharacterNumber]);
-        remoteCharacter.GetComponent<CharacterScript>().Initialize(remoteCharacterNumber, characterItemsList[remoteCharacterNumber]);
+        remoteCharacter.GetComponent<CharacterScript>().Initialize(remoteCharacterNumber, new List<int>(characterItemsList[remoteCharacterNumber]));
 
         Initialize(score);
     }

@@ -143,11 +143,15 @@ public class GameTests : IDisposable
         Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out RaycastHit hit, Mathf.Infinity);
         Until(() => Engine.ActiveObjects().Any(o => o.name == "Controller(Clone)"
             && Math.Abs(o.transform.position.x - hit.point.x) + Math.Abs(o.transform.position.z - hit.point.z) < 0.001));
+        // Seats that sent no move stay off the table, whatever else arrived.
+        Assert.Equal(3, Engine.ActiveObjects().Count(o => o.name == "Controller(Clone)" && o.transform.position.x == 50));
     }
 
     [Fact]
     public void WinnerTakesTheChosenItemsThenGoesBackToTheMenu()
     {
+        // The opponent has the same character.
+        Do("click Character6");
         JoinBoard1();
         server.Goal(0);
         Until(() => TextOf("ScoreText") == "1 - 0");
@@ -162,6 +166,7 @@ public class GameTests : IDisposable
         Do("click " + remote.itemNames[item].ToUpper());
         Assert.DoesNotContain(item, remote.items);
         Until(() => local.items.Contains(item));
+        Assert.Single(remote.items);
         Do("click BACK TO MENU", "wait 0");
         Assert.NotNull(GameObject.Find("CharacterSelection(Clone)"));
     }
