@@ -71,6 +71,7 @@ public class CharacterScript : MonoBehaviour
         Vector3 scaleExtract = itemObject.transform.localScale;
 
         itemObject.transform.SetParent(transform);
+        itemObject.transform.position = transform.position;
 
         // Items listed in backItems are drawn behind the character by moving them to the first
         // sibling.
@@ -83,7 +84,6 @@ public class CharacterScript : MonoBehaviour
         }
         // SetParent can change local scale, so the prefab's original scale is restored.
         itemObject.transform.localScale = scaleExtract;
-        itemObject.transform.position = transform.position;
         // Item ids index itemFrames directly.
         itemObject.GetComponent<Image>().sprite = itemFrames[item];
         itemObjects.Add(itemObject);

@@ -53,9 +53,8 @@ public class GameClient : MonoBehaviour, IClientInterface
     // Update is called once per frame
     void Update()
     {
-        // Compares magnitudes only, so a move that keeps the same distance from the origin sends
-        // nothing.
-        if (System.Math.Abs(previousMousePosition.sqrMagnitude - Input.mousePosition.sqrMagnitude) > 0.0f)
+        // Any change of position sends a move.
+        if (System.Math.Abs((previousMousePosition - Input.mousePosition).sqrMagnitude) > 0.0f)
         {
             HandleMouseInput();
         }

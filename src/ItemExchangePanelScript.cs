@@ -186,9 +186,12 @@ public class ItemExchangePanelScript : MonoBehaviour
             yield return new WaitForSeconds(2);
         }
 
-        // Can add a second end button, since StealCloth also creates one when the count reaches
-        // zero.
-        CreateEndButton();
+        // StealCloth creates the end button once a steal ends the exchange, so this one is only for
+        // when nothing was stolen.
+        if (score == gameHandler.ScoreDifference)
+        {
+            CreateEndButton();
+        }
     }
 
     void CreateEndButton()

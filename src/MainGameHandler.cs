@@ -88,8 +88,12 @@ public class MainGameHandler : MonoBehaviour, IClientInterface
     void PopulateBoardList() {
         BoardElement[] boards = server.boards;
 
-        // Full boards are hidden; adds entries without clearing, so repeated lobby messages list
-        // boards twice.
+        // Entries from an earlier lobby message are cleared first.
+        foreach (Transform child in BoardListContent.transform) {
+            Destroy(child.gameObject);
+        }
+
+        // Full boards are hidden.
         foreach (BoardElement board in boards) {
 
             if (!board.full) {

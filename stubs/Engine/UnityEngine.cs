@@ -151,7 +151,7 @@ namespace UnityEngine
     /// <summary>
     /// Positions are world positions; moving a parent leaves its children where they are.
     /// </summary>
-    public class Transform : Component
+    public class Transform : Component, IEnumerable
     {
         public Vector3 position;
         public Vector3 localScale = new Vector3(1, 1, 1);
@@ -176,6 +176,9 @@ namespace UnityEngine
         }
 
         public Transform Find(string name) => children.FirstOrDefault(c => c.gameObject.name == name);
+
+        // A copy, so children can be destroyed while they are enumerated.
+        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         internal void Detach()
         {
@@ -248,6 +251,8 @@ namespace UnityEngine
         }
 
         public float sqrMagnitude => x * x + y * y + z * z;
+
+        public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
 
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
         {
