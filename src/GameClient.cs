@@ -38,7 +38,7 @@ public class GameClient : MonoBehaviour, IClientInterface
         scoreBoard = GameObject.Find("GameSceneUI(Clone)").GetComponent<ScoreBoardScript>();
 
         // Slots 0 to 3 are players, slot 4 the puck and slot 5 an extra controller.
-        instruments = new GameObject[(maxClients + 2)];
+        instruments = new GameObject[maxClients + 2];
 
         for (int i = 0; i < maxClients; i++)
         {
@@ -47,14 +47,14 @@ public class GameClient : MonoBehaviour, IClientInterface
         }
 
         instruments[maxClients] = Instantiate(puckPrefab);
-        instruments[(maxClients + 1)] = Instantiate(controllerPrefab);
+        instruments[maxClients + 1] = Instantiate(controllerPrefab);
     }
 
     // Update is called once per frame
     void Update()
     {
         // Any change of position sends a move.
-        if (System.Math.Abs((previousMousePosition - Input.mousePosition).sqrMagnitude) > 0.0f)
+        if ((previousMousePosition - Input.mousePosition).sqrMagnitude > 0.0f)
         {
             HandleMouseInput();
         }
