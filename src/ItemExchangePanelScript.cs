@@ -78,11 +78,11 @@ public class ItemExchangePanelScript : MonoBehaviour
 
         // Max is exclusive, so the opponent is characters 1 to 7.
         int remoteCharacterNumber = UnityEngine.Random.Range(1, 8);
-        int meCharacterNumber = gameHandler.SelectedCharacterIndex;
+        int localCharacterNumber = gameHandler.SelectedCharacterIndex;
 
         // The local character shares its list, so stolen items change characterItemsList too; the
         // opponent gets a copy, as it can be the same character.
-        localCharacter.GetComponent<CharacterScript>().Initialize(meCharacterNumber, characterItemsList[meCharacterNumber]);
+        localCharacter.GetComponent<CharacterScript>().Initialize(localCharacterNumber, characterItemsList[localCharacterNumber]);
         remoteCharacter.GetComponent<CharacterScript>().Initialize(remoteCharacterNumber, new List<int>(characterItemsList[remoteCharacterNumber]));
 
         Initialize(score);
@@ -209,14 +209,14 @@ public class ItemExchangePanelScript : MonoBehaviour
 
     void StealCloth(int item, GameObject losingPlayer, GameObject gainingPlayer)
     {
-        CharacterScript playerALoseScript = losingPlayer.GetComponent<CharacterScript>();
-        CharacterScript playerBGainScript = gainingPlayer.GetComponent<CharacterScript>();
+        CharacterScript losingPlayerScript = losingPlayer.GetComponent<CharacterScript>();
+        CharacterScript gainingPlayerScript = gainingPlayer.GetComponent<CharacterScript>();
 
         // Moves score one step toward zero per stolen item.
         score += score < 0 ? 1 : -1;
 
         // Ends when the count is used up, or when the loser is giving away the last item.
-        if (score == 0 || playerALoseScript.items.Count == 1)
+        if (score == 0 || losingPlayerScript.items.Count == 1)
         {
             foreach (GameObject button in buttonsList)
             {
@@ -226,15 +226,15 @@ public class ItemExchangePanelScript : MonoBehaviour
         }
 
         // Looked up before LerpItem removes the item, so the index still matches its graphic.
-        int indexOfItem = playerALoseScript.items.FindIndex(x => (x == item));
-        GameObject itemObject = playerALoseScript.itemObjects[indexOfItem];
+        int indexOfItem = losingPlayerScript.items.FindIndex(x => (x == item));
+        GameObject itemObject = losingPlayerScript.itemObjects[indexOfItem];
 
         movingItem.GetComponent<Image>().sprite = itemObject.GetComponent<Image>().sprite;
         movingItem.transform.position = itemObject.transform.position;
-        movingItem.transform.localScale = itemObject.transform.parent.transform.localScale;
+        movingItem.transform.localScale = itemObject.transform.parent.localScale;
 
         Vector3 lerpTarget = gainingPlayer.transform.position;
-        StartCoroutine(LerpItem(item, lerpTarget, playerALoseScript, playerBGainScript));
+        StartCoroutine(LerpItem(item, lerpTarget, losingPlayerScript, gainingPlayerScript));
     }
 
     IEnumerator LerpItem(int item, Vector3 lerpTarget, CharacterScript losingPlayer, CharacterScript gainingPlayer)
