@@ -68,7 +68,7 @@ public class CharacterScript : MonoBehaviour
     void setItemObject(int item)
     {
         GameObject itemObject = Instantiate(itemGraphicPrefab);
-        Vector3 scaleExtract = itemObject.transform.localScale;
+        Vector3 originalScale = itemObject.transform.localScale;
 
         itemObject.transform.SetParent(transform);
         itemObject.transform.position = transform.position;
@@ -83,7 +83,7 @@ public class CharacterScript : MonoBehaviour
             backgObj.transform.SetAsFirstSibling();
         }
         // SetParent can change local scale, so the prefab's original scale is restored.
-        itemObject.transform.localScale = scaleExtract;
+        itemObject.transform.localScale = originalScale;
         // Item ids index itemFrames directly.
         itemObject.GetComponent<Image>().sprite = itemFrames[item];
         itemObjects.Add(itemObject);
